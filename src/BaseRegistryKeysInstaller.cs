@@ -576,7 +576,7 @@ namespace DevExpress.Package.Installer {
             LogMessage(this.GetType().Name);
             try {
                 // Stored as a string value. Note that it also closes the key it was given.
-                key.SetValue(RegistryRefCountName, 99999, RegistryValueKind.String);
+                key.SetValue(RegistryRefCountName, "99999", RegistryValueKind.String);
                 string assistantInstallerDllName = @"DevExpress.Assistant.Installer.dll";
                 List<string> setupFolders = GetIDESetupFolders();
                 if(setupFolders != null && setupFolders.Count != 0) {

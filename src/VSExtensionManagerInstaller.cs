@@ -81,10 +81,8 @@ namespace DevExpress.Package.Installer {
                         LogMessage("Copied to {0}", destinationPath);
                     }
                 }
-                // The first configuration installed fixes FilesJson; later editions reuse it
-                // because Add would throw on a duplicate key.
-                if(hashSb.Length > 0 && !PackageProperties.Properties.ContainsKey("FilesJson"))
-                    PackageProperties.Properties.Add("FilesJson", hashSb.ToString());
+                // Each edition's FilesJson lists the files copied into its own folder.
+                PackageProperties.Properties["FilesJson"] = hashSb.ToString();
                 // Must run after FilesJson is set, because the templates are filled from
                 // PackageProperties.
                 ExtensionMgrRegistration(installDirectory);

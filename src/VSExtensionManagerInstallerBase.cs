@@ -11,7 +11,7 @@ namespace DevExpress.Package.Installer {
     /// Drives install, uninstall and rollback over every installed configuration added by the
     /// subclass and logs each step to the install context.
     /// </summary>
-    public abstract class VSExtensionManagerInstallerBase : Installer {
+    public abstract class VSExtensionManagerInstallerBase : System.Configuration.Install.Installer {
         bool isRollback;
         VSConfiguration currentCfg;
         protected abstract void InstallFeature(VSConfiguration configuration, IDictionary stateSaver);
@@ -47,7 +47,7 @@ namespace DevExpress.Package.Installer {
             }
             LogExit();
         }
-        void AddContextProperties() {
+        protected void AddContextProperties() {
             if(Context == null || Context.Parameters == null)
                 return;
             foreach(DictionaryEntry de in Context.Parameters) {
@@ -73,7 +73,7 @@ namespace DevExpress.Package.Installer {
         /// <summary>
         /// All registry data for the product lives under HKLM\Software\DevExpress\RalnoLin.
         /// </summary>
-        protected string RegistryProductKey
+        protected virtual string RegistryProductKey
         {
             get { return string.Format(@"Software\DevExpress\{0}", PackageProperties.RegistryProductName); }
         }
@@ -167,8 +167,7 @@ namespace DevExpress.Package.Installer {
             }
         }
         /// <summary>
-        /// Runs the rollback hooks for each configuration. Rollback below goes through
-        /// InternalUninstall instead of this method.
+        /// Runs the rollback hooks for each configuration; Rollback below runs this method.
         /// </summary>
         protected virtual void InternalRollback(IDictionary savedState) {
             LogEntry();
@@ -333,7 +332,7 @@ namespace DevExpress.Package.Installer {
             LogEntry();
             this.isRollback = true;
             base.Rollback(savedState);
-            InternalUninstall(savedState);
+            InternalRollback(savedState);
             LogExit();
         }
         public override void Uninstall(IDictionary savedState) {
