@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using Xunit;
 
@@ -64,8 +65,7 @@ namespace DevExpress.Package.Installer.Tests {
         public void VersionParameterChoosesThePackage() {
             string vs2019 = AddEdition("vs2019", "16.11.0.0");
             string vs2022 = AddEdition("vs2022", "17.8.0.0");
-            PutPackageFiles(DefaultPackageFiles);
-            PutPackageFiles(AsyncPackageFiles);
+            PutPackageFiles(DefaultPackageFiles.Concat(AsyncPackageFiles).ToArray());
 
             Create<VS16RegistryKeyInstaller>().Install(new Hashtable());
             Assert.Contains("$PackageFolder$\\DevExpress.Menu.Package.dll", ReadPackageFile(vs2019, "DevExpress.MenuPackage.Package.pkgdef"));
@@ -83,8 +83,7 @@ namespace DevExpress.Package.Installer.Tests {
         public void EachEditionsManifestListsItsOwnFiles() {
             string vs2017 = AddEdition("vs2017", "15.9.28307.1");
             string vs2019 = AddEdition("vs2019", "16.11.0.0");
-            PutPackageFiles(DefaultPackageFiles);
-            PutPackageFiles(AsyncPackageFiles);
+            PutPackageFiles(DefaultPackageFiles.Concat(AsyncPackageFiles).ToArray());
             Create<VS15RegistryKeyInstaller>("Version=18.1").Install(new Hashtable());
             Create<VS16RegistryKeyInstaller>("Version=18.1").Install(new Hashtable());
 
@@ -113,9 +112,7 @@ namespace DevExpress.Package.Installer.Tests {
             string edition = AddEdition("vs2017", "15.9.28307.1");
             PutPackageFiles(DefaultPackageFiles);
             Create<VS15RegistryKeyInstaller>().Install(new Hashtable());
-            string otherInstaller = Path.Combine(Folder, "other.dll");
-            File.WriteAllText(otherInstaller, "installer");
-            WriteValue(ProductKey, "Installer_other", otherInstaller);
+            RegisterAnotherInstaller(ProductKey);
 
             Create<VS15RegistryKeyInstaller>().Uninstall(null);
             Assert.True(File.Exists(Path.Combine(PackageFolder(edition), "manifest.json")));
@@ -143,9 +140,7 @@ namespace DevExpress.Package.Installer.Tests {
         public void RollbackRemovesThePackageFromEachEdition() {
             string edition = AddEdition("vs2017", "15.9.28307.1");
             PutPackageFiles(DefaultPackageFiles);
-            string otherInstaller = Path.Combine(Folder, "other.dll");
-            File.WriteAllText(otherInstaller, "installer");
-            WriteValue(ProductKey, "Installer_other", otherInstaller);
+            RegisterAnotherInstaller(ProductKey);
             VS15RegistryKeyInstaller installer = Create<VS15RegistryKeyInstaller>();
             Hashtable state = new Hashtable();
             installer.Install(state);

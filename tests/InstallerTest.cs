@@ -60,6 +60,15 @@ namespace DevExpress.Package.Installer.Tests {
                 File.WriteAllText(Path.Combine(InstallerFolder, name), "package file " + name);
         }
 
+        /// <summary>
+        /// Registers another live installer, one whose file exists, under the product key.
+        /// </summary>
+        protected void RegisterAnotherInstaller(string productKey) {
+            string otherInstaller = Path.Combine(Folder, "other.dll");
+            File.WriteAllText(otherInstaller, "installer");
+            WriteValue(productKey, "Installer_other", otherInstaller);
+        }
+
         protected static void MarkInstalled(params string[] versions) {
             foreach(string version in versions)
                 Registry.ClassesRoot.CreateSubKey("VisualStudio.DTE." + version).Close();

@@ -99,9 +99,7 @@ namespace DevExpress.Package.Installer.Tests {
             MarkInstalled("10.0");
             PutPackageFiles(PackageFiles);
             Create<VS10RegistryKeyInstaller>().Install(new Hashtable());
-            string otherInstaller = Path.Combine(Folder, "other.dll");
-            File.WriteAllText(otherInstaller, "installer");
-            WriteValue(ProductKey, "Installer_other", otherInstaller);
+            RegisterAnotherInstaller(ProductKey);
 
             Create<VS10RegistryKeyInstaller>().Uninstall(null);
             Assert.True(KeyExists(PackageKey("10.0")));
