@@ -71,7 +71,8 @@ namespace DevExpress.Package.Installer {
 
         }
         /// <summary>
-        /// All registry data for the product lives under HKLM\Software\DevExpress\RalnoLin.
+        /// The extension installers' registry data lives under HKLM\Software\DevExpress\RalnoLin;
+        /// the registry installers name their own product key.
         /// </summary>
         protected virtual string RegistryProductKey
         {
