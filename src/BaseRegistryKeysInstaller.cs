@@ -78,11 +78,12 @@ namespace DevExpress.Package.Installer {
                 path = RemoveTrailingBackSlash(path);
                 LogMessage("EntryKey: {0}", path);
 
+                RegistryKey rk = null;
                 try {
                     RegistryKey w32 = GetRegistryRoot(entry);
                     // CreateSubKey opens the key when it already exists, so installing again
                     // rewrites the values instead of failing.
-                    RegistryKey rk = w32.CreateSubKey(path);
+                    rk = w32.CreateSubKey(path);
 
                     if(entry.RegistryItems != null)
                         foreach(RegistryItem item in entry.RegistryItems) {
@@ -105,6 +106,10 @@ namespace DevExpress.Package.Installer {
                 }
                 catch(Exception e) {
                     LogMessage(e.Message + "\nKey=" + path);
+                }
+                finally {
+                    if(rk != null)
+                        rk.Close();
                 }
             } finally {
                 LogExit();
@@ -258,6 +263,7 @@ namespace DevExpress.Package.Installer {
                 RegistryKey installedProductKey = localMachine.OpenSubKey(RegistryProductKey);
                 if(installedProductKey != null) {
                     object installedVersion = installedProductKey.GetValue("Version");
+                    installedProductKey.Close();
                     if(installedVersion != null)
                         return new Version(installedVersion.ToString());
                 }
@@ -316,13 +322,14 @@ namespace DevExpress.Package.Installer {
         /// <summary>
         /// Looks for other installer entries under the product key, ignoring this installer's own.
         /// An entry whose file no longer exists is deleted on the way, so stale registrations do
-        /// not block removal.
+        /// not block removal. A failed scan counts as another installer, so the shared files stay.
         /// </summary>
         protected bool IsAnotherInstallersRegistered() {
             LogEntry();
             LogMessage(this.GetType().Name);
+            RegistryKey installedProductKey = null;
             try {
-                RegistryKey installedProductKey = Registry.LocalMachine.OpenSubKey(RegistryProductKey, true);
+                installedProductKey = Registry.LocalMachine.OpenSubKey(RegistryProductKey, true);
                 if(installedProductKey == null)
                     return false;
                 string valueName = GetInstallerKeyNameByPath(InstallerAssemblyLocation);
@@ -340,8 +347,12 @@ namespace DevExpress.Package.Installer {
                 return false;
             } catch(Exception e) {
                 LogException(e);
-                return false;
-            } finally { LogExit(); }
+                return true;
+            } finally {
+                if(installedProductKey != null)
+                    installedProductKey.Close();
+                LogExit();
+            }
         }
         /// <summary>
         /// Copies each listed assembly found next to the executing installer into
@@ -358,6 +369,7 @@ namespace DevExpress.Package.Installer {
                     if(assemblyStream != null) {
                         LogMessage("Coping assembly {0}", assemblyFileName);
                         string assemblyPath = CopyAssembly(assemblyStream, assemblyFileName);
+                        assemblyStream.Close();
                         LogMessage("Copied to {0}", assemblyPath);
                         ExtensionMgrRegistration(assemblyFileName);
                     }
@@ -522,8 +534,10 @@ namespace DevExpress.Package.Installer {
             LogMessage(this.GetType().Name);
             try {
                 RegistryKey installedProductKey = Registry.LocalMachine.OpenSubKey(RegistryProductKey);
-                if(installedProductKey != null)
+                if(installedProductKey != null) {
+                    installedProductKey.Close();
                     Registry.LocalMachine.DeleteSubKeyTree(RegistryProductKey);
+                }
             } catch(Exception e) {
                 LogException(e);
             } finally {
@@ -544,6 +558,7 @@ namespace DevExpress.Package.Installer {
                 if(idetoolsRootKey == null)
                     return null;
                 string[] subkeys = idetoolsRootKey.GetSubKeyNames();
+                idetoolsRootKey.Close();
                 if(subkeys == null || subkeys.Length == 0)
                     return null;
                 for(int i = 0; i < subkeys.Length; i++) {
@@ -552,6 +567,7 @@ namespace DevExpress.Package.Installer {
                         RegistryKey idetoolsVersionRootKey = Registry.LocalMachine.OpenSubKey(currentKey);
                         if(idetoolsVersionRootKey != null) {
                             string setupFilePath = idetoolsVersionRootKey.GetValue("SetupFilePath") as string;
+                            idetoolsVersionRootKey.Close();
                             if(!string.IsNullOrEmpty(setupFilePath)) {
                                 if(setupFolders == null)
                                     setupFolders = new List<string>();

@@ -12,16 +12,17 @@ namespace DevExpress.Package.Installer
         protected abstract string Package { get; }
 
         /// <summary>
-        /// Returns true when another registered installer file still exists. Entries whose file is
-        /// gone are deleted from the registry while scanning.
+        /// Returns true when another registered installer file still exists, or when the scan fails.
+        /// Entries whose file is gone are deleted from the registry while scanning.
         /// </summary>
         private bool IsAnotherInstallersRegistered()
         {
             LogEntry();
             LogMessage(GetType().Name);
+            Microsoft.Win32.RegistryKey productKey = null;
             try
             {
-                var productKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryProductKey, true);
+                productKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryProductKey, true);
                 if (productKey == null)
                     return false;
                 var currentInstallerName = GetInstallerKeyNameByPath(Assembly.GetExecutingAssembly().Location);
@@ -46,10 +47,12 @@ namespace DevExpress.Package.Installer
             catch (Exception e)
             {
                 LogException(e);
-                return false;
+                return true;
             }
             finally
             {
+                if (productKey != null)
+                    productKey.Close();
                 LogExit();
             }
         }

@@ -178,6 +178,7 @@ namespace DevExpress.Package.Installer {
             try {
                 var key = Registry.LocalMachine.OpenSubKey(RegistryProductKey);
                 if(key != null) {
+                    key.Close();
                     Registry.LocalMachine.DeleteSubKeyTree(RegistryProductKey);
                 }
             }
@@ -225,7 +226,7 @@ namespace DevExpress.Package.Installer {
                 var installDirectory = GetInstallDirectory(configuration);
                 var ver = GetVersion();
                 if(ver != null && !PackageProperties.Properties.ContainsKey("Version"))
-                    PackageProperties.Properties.Add("Version", string.Format("{0}.{1}.{2}", ver.Major, ver.Minor, ver.Revision));
+                    PackageProperties.Properties.Add("Version", string.Format("{0}.{1}.{2}", ver.Major, ver.Minor, ver.Build));
                 PrepareAssemblies(installDirectory);
                 string extensionPath = GetExtensionPath(configuration);
                 ResetVisualStudioVsixCache(extensionPath);

@@ -157,8 +157,8 @@ namespace DevExpress.Package.Installer {
                 if(!IsInstallerAlreadyRegistered(installerAssemblyLocation)) {
                     string valueName = string.Format("Installer_{0}", Guid.NewGuid());
                     mainKey.SetValue(valueName, installerAssemblyLocation);
-                    mainKey.Close();
                 }
+                mainKey.Close();
             }
             catch(Exception e) {
                 LogException(e);
@@ -214,12 +214,13 @@ namespace DevExpress.Package.Installer {
             }
             catch(Exception e) {
                 LogException(e);
+                throw;
             }
             LogExit();
         }
         /// <summary>
         /// Registration happens only after every edition is processed and is skipped if the loop
-        /// throws.
+        /// throws; the failure then goes on to the host, which rolls back.
         /// </summary>
         protected virtual void InternalInstall(IDictionary stateSaver) {
             LogEntry();
@@ -240,6 +241,7 @@ namespace DevExpress.Package.Installer {
             }
             catch(Exception e) {
                 LogException(e);
+                throw;
             }
             LogExit();
         }

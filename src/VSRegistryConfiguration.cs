@@ -44,8 +44,8 @@ namespace DevExpress.Package.Installer {
             get {
                 // A version counts as installed when its DTE ProgID is registered under the
                 // classes root.
-                RegistryKey classesRootRegistryKey = Registry.ClassesRoot.OpenSubKey(DTEProgID);
-                return (classesRootRegistryKey != null);
+                using(RegistryKey classesRootRegistryKey = Registry.ClassesRoot.OpenSubKey(DTEProgID))
+                    return (classesRootRegistryKey != null);
             }
         }
 
@@ -54,10 +54,11 @@ namespace DevExpress.Package.Installer {
                 RegistryKey vsKey = Registry.LocalMachine.OpenSubKey(RegistryKey);
                 if(vsKey != null) {
                     string installDir = (string)vsKey.GetValue(@"InstallDir");
+                    vsKey.Close();
                     // Reduces InstallDir to the folder above Common7, so "X:\VS\Common7\IDE\"
-                    // becomes "X:\VS\". An InstallDir without Common7 falls through to the
-                    // environment variable.
-                    if(installDir.IndexOf(@"Common7") > 0)
+                    // becomes "X:\VS\". A missing InstallDir, or one without Common7, falls
+                    // through to the environment variable.
+                    if(installDir != null && installDir.IndexOf(@"Common7") > 0)
                         return installDir.Remove(installDir.IndexOf(@"Common7"));
                 }
                 string envVar = VisualStudioEnvironmentVar;

@@ -165,6 +165,17 @@ namespace DevExpress.Package.Installer.Tests {
         }
 
         [Fact]
+        public void InstallDirWithoutItsRegistryValueFallsBackToTheEnvironmentVariable() {
+            WriteValue(@"Software\Microsoft\VisualStudio\10.0", "ShellFolder", Folder);
+            Environment.SetEnvironmentVariable("VS100COMNTOOLS", Path.Combine(Folder, "Common7", "Tools"));
+            try {
+                Assert.Equal(Folder + Path.DirectorySeparatorChar, new VSConfiguration100().InstallDir);
+            } finally {
+                Environment.SetEnvironmentVariable("VS100COMNTOOLS", null);
+            }
+        }
+
+        [Fact]
         public void RollbackTakesOutWhatInstallWrote() {
             MarkInstalled("10.0");
             PutPackageFiles(PackageFiles);

@@ -37,8 +37,8 @@ namespace InstallHost {
                     foreach(Installer installer in installers) {
                         step = "installing " + installer.GetType().Name;
                         states[installer] = new Hashtable();
-                        installer.Install(states[installer]);
                         installed.Add(installer);
+                        installer.Install(states[installer]);
                     }
                 } catch {
                     for(int i = installed.Count - 1; i >= 0; i--)
