@@ -150,20 +150,23 @@ namespace DevExpress.Package.Installer {
         protected void RegisterInstaller(string installerAssemblyLocation) {
             LogEntry();
             LogMessage(GetType().Name);
+            RegistryKey mainKey = null;
             try {
-                var mainKey = Registry.LocalMachine.OpenSubKey(RegistryProductKey, true) ?? Registry.LocalMachine.CreateSubKey(RegistryProductKey);
+                mainKey = Registry.LocalMachine.OpenSubKey(RegistryProductKey, true) ?? Registry.LocalMachine.CreateSubKey(RegistryProductKey);
                 if(mainKey == null)
                     return;
                 if(!IsInstallerAlreadyRegistered(installerAssemblyLocation)) {
                     string valueName = string.Format("Installer_{0}", Guid.NewGuid());
                     mainKey.SetValue(valueName, installerAssemblyLocation);
+                    mainKey.Close();
                 }
-                mainKey.Close();
             }
             catch(Exception e) {
                 LogException(e);
             }
             finally {
+                if(mainKey != null)
+                    mainKey.Close();
                 LogExit();
             }
         }
