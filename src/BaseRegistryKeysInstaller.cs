@@ -102,7 +102,6 @@ namespace DevExpress.Package.Installer {
 
                             rk.SetValue(item.Name, val);
                         }
-                    rk.Close();
                 }
                 catch(Exception e) {
                     LogMessage(e.Message + "\nKey=" + path);

@@ -158,7 +158,6 @@ namespace DevExpress.Package.Installer {
                 if(!IsInstallerAlreadyRegistered(installerAssemblyLocation)) {
                     string valueName = string.Format("Installer_{0}", Guid.NewGuid());
                     mainKey.SetValue(valueName, installerAssemblyLocation);
-                    mainKey.Close();
                 }
             }
             catch(Exception e) {
