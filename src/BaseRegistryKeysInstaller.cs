@@ -47,7 +47,7 @@ namespace DevExpress.Package.Installer {
         /// Strips a leading backslash, so a key such as "\Software\X" becomes "Software\X". Subkey
         /// paths must be relative to the root hive.
         /// </summary>
-        private string RemoveTrailingBackSlash(string input) {
+        private string RemoveLeadingBackSlash(string input) {
             if(input.StartsWith("\\")) return input.Substring(1);
             return input;
         }
@@ -75,15 +75,15 @@ namespace DevExpress.Package.Installer {
             LogEntry();
             try {
                 string path = entry.Key;
-                path = RemoveTrailingBackSlash(path);
+                path = RemoveLeadingBackSlash(path);
                 LogMessage("EntryKey: {0}", path);
 
                 RegistryKey rk = null;
                 try {
-                    RegistryKey w32 = GetRegistryRoot(entry);
+                    RegistryKey rootKey = GetRegistryRoot(entry);
                     // CreateSubKey opens the key when it already exists, so installing again
                     // rewrites the values instead of failing.
-                    rk = w32.CreateSubKey(path);
+                    rk = rootKey.CreateSubKey(path);
 
                     if(entry.RegistryItems != null)
                         foreach(RegistryItem item in entry.RegistryItems) {
@@ -123,11 +123,11 @@ namespace DevExpress.Package.Installer {
             LogEntry();
             try {
                 string path = entry.Key;
-                path = RemoveTrailingBackSlash(path);
+                path = RemoveLeadingBackSlash(path);
 
                 try {
-                    RegistryKey w32 = GetRegistryRoot(entry);
-                    RegistryKey rk = w32.OpenSubKey(path, true);
+                    RegistryKey rootKey = GetRegistryRoot(entry);
+                    RegistryKey rk = rootKey.OpenSubKey(path, true);
 
                     bool bEmptyValueSpecified = false;
                     if(entry.RegistryItems != null)
@@ -149,7 +149,7 @@ namespace DevExpress.Package.Installer {
                         // The handle is closed before DeleteSubKey, so the open key does not stay
                         // held while it is deleted.
                         rk.Close();
-                        w32.DeleteSubKey(path);
+                        rootKey.DeleteSubKey(path);
                     }
                     else
                         rk.Close();
@@ -583,8 +583,8 @@ namespace DevExpress.Package.Installer {
                 LogExit();
             }
         }
-        private string[] FindInstallers(string sourceFolder, string instalerName) {
-            string[] result = Directory.GetFiles(sourceFolder, instalerName, SearchOption.AllDirectories);
+        private string[] FindInstallers(string sourceFolder, string installerName) {
+            string[] result = Directory.GetFiles(sourceFolder, installerName, SearchOption.AllDirectories);
             return result;
         }
         private void FindAndRegisterOldInstallers(RegistryKey key) {

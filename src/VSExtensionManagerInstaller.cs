@@ -117,18 +117,18 @@ namespace DevExpress.Package.Installer {
         /// Overwrites an existing copy; on failure it logs and returns an empty string, so the
         /// caller logs an empty destination.
         /// </summary>
-        string CopyAssembly(string targetFile, string destinationPath)
+        string CopyAssembly(string sourceFile, string destinationPath)
         {
             try
             {
-                var installedFile = Path.Combine(destinationPath, Path.GetFileName(targetFile));
+                var installedFile = Path.Combine(destinationPath, Path.GetFileName(sourceFile));
                 // Create the directory to copy to, if it doesn't
                 // already exist.
                 if (!Directory.Exists(destinationPath))
                     Directory.CreateDirectory(destinationPath);
 
                 // Copy the file.
-                File.Copy(targetFile, installedFile, true);
+                File.Copy(sourceFile, installedFile, true);
 
                 return installedFile;
             }
@@ -199,10 +199,10 @@ namespace DevExpress.Package.Installer {
             try {
                 if(Directory.Exists(destinationFolderPath)) {
                     var files = Directory.GetFiles(destinationFolderPath);
-                    foreach(var filee in files) {
-                        LogMessage("Deleting file: {0}", filee);
-                        File.SetAttributes(filee, FileAttributes.Normal);
-                        File.Delete(filee);
+                    foreach(var file in files) {
+                        LogMessage("Deleting file: {0}", file);
+                        File.SetAttributes(file, FileAttributes.Normal);
+                        File.Delete(file);
                     }
                     Directory.Delete(destinationFolderPath, true);
                 }
