@@ -74,8 +74,7 @@ namespace DevExpress.Package.Installer {
         protected void InstallRegistryEntry(RegistryEntry entry) {
             LogEntry();
             try {
-                string path = entry.Key;
-                path = RemoveLeadingBackSlash(path);
+                string path = RemoveLeadingBackSlash(entry.Key);
                 LogMessage("EntryKey: {0}", path);
 
                 RegistryKey rk = null;
@@ -122,8 +121,7 @@ namespace DevExpress.Package.Installer {
             if(entry == null) return;
             LogEntry();
             try {
-                string path = entry.Key;
-                path = RemoveLeadingBackSlash(path);
+                string path = RemoveLeadingBackSlash(entry.Key);
 
                 try {
                     RegistryKey rootKey = GetRegistryRoot(entry);
@@ -584,8 +582,7 @@ namespace DevExpress.Package.Installer {
             }
         }
         private string[] FindInstallers(string sourceFolder, string installerName) {
-            string[] result = Directory.GetFiles(sourceFolder, installerName, SearchOption.AllDirectories);
-            return result;
+            return Directory.GetFiles(sourceFolder, installerName, SearchOption.AllDirectories);
         }
         private void FindAndRegisterOldInstallers(RegistryKey key) {
             LogMessage(this.GetType().Name);

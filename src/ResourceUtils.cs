@@ -16,7 +16,7 @@ namespace DevExpress.Package.Installer {
             byte[] data = GetResourceFileAsByte(resource);
 
             //// UTF8 w/o preamble may add preamble at the beginning of a string anyway...
-            string result = new string((Encoding.UTF8.GetChars(data)));
+            string result = new string(Encoding.UTF8.GetChars(data));
             // Decoding can keep the byte-order mark as a leading U+FEFF character. It is stripped
             // here so comparisons and parsing see clean text.
             string preambleInString = Encoding.UTF8.GetString(Encoding.UTF8.GetPreamble());
@@ -27,7 +27,7 @@ namespace DevExpress.Package.Installer {
 
         public static byte[] GetResourceFileAsByte(string resource) {
             Assembly asm = Assembly.GetExecutingAssembly();
-            byte[] bytes = new byte[0];
+            byte[] bytes;
             using(Stream stream = asm.GetManifestResourceStream(resource)) {
                 // A wrong resource name throws instead of returning empty data.
                 if(stream == null)

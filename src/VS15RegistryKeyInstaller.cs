@@ -28,19 +28,18 @@ namespace DevExpress.Package.Installer
                 var currentInstallerName = GetInstallerKeyNameByPath(Assembly.GetExecutingAssembly().Location);
                 foreach (var keyName in productKey.GetValueNames())
                 {
-                    var checkedName = keyName;
-                    if (checkedName.Equals(currentInstallerName))
+                    if (keyName.Equals(currentInstallerName))
                         continue;
                     // The format call yields "Installer_", so this keeps only installer
                     // registration values.
-                    if (!checkedName.Contains(string.Format("Installer_{0}", string.Empty)))
+                    if (!keyName.Contains(string.Format("Installer_{0}", string.Empty)))
                         continue;
                     var installerPath = productKey.GetValue(keyName) as string;
                     if (!string.IsNullOrEmpty(installerPath) && File.Exists(installerPath))
                     {
                         return true;
                     }
-                    productKey.DeleteValue(checkedName);
+                    productKey.DeleteValue(keyName);
                 }
                 return false;
             }
@@ -67,9 +66,7 @@ namespace DevExpress.Package.Installer
             LogMessage(GetType().Name);
             try
             {
-                var result = !IsAnotherInstallersRegistered();
-
-                return result;
+                return !IsAnotherInstallersRegistered();
             }
             catch (Exception e)
             {
@@ -113,7 +110,6 @@ namespace DevExpress.Package.Installer
         /// </summary>
         protected VS15RegistryKeyInstallerBase(Predicate<Version> acceptVsInstance): base()
         {
-            this.packageDescriptor = null;
             try
             {
                 var instances = VSInstanceConfiguration.GetLocalConfigurations(acceptVsInstance);
@@ -267,8 +263,6 @@ namespace DevExpress.Package.Installer
         {
             this.packageName = packageName;
             this.@namespace = @namespace;
-            this.packageAssemblies = null;
-            this.resourcesDictionary = null;
         }
 
         public string PackageName

@@ -298,8 +298,7 @@ namespace DevExpress.Package.Installer {
         protected string GetExtensionPath(VSConfiguration configuration) {
             if(configuration == null)
                 return string.Empty;
-            string installDir =  configuration.InstallDir;
-            return Path.Combine(installDir, @"Common7\IDE\Extensions");
+            return Path.Combine(configuration.InstallDir, @"Common7\IDE\Extensions");
         }
     }
 }

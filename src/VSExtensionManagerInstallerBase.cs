@@ -110,9 +110,7 @@ namespace DevExpress.Package.Installer {
         protected bool IsInstallerAlreadyRegistered(string installerAssemblyLocation) {
             LogEntry();
             try {
-                var result = !string.IsNullOrEmpty(GetInstallerKeyNameByPath(installerAssemblyLocation));
-
-                return result;
+                return !string.IsNullOrEmpty(GetInstallerKeyNameByPath(installerAssemblyLocation));
             }
             catch(Exception e) {
                 LogException(e);
