@@ -1,7 +1,6 @@
 namespace DevExpress.Package.Installer {
     using System;
     using System.Collections;
-    using System.Reflection;
 
     /// <summary>
     /// Gates install and uninstall with CanInstall and CanUnInstall, and runs each installed
@@ -9,8 +8,6 @@ namespace DevExpress.Package.Installer {
     /// </summary>
     public abstract class BasePackageInstaller : VSExtensionManagerInstallerBase {
         protected abstract string FeatureName { get; }
-        protected string InstallerAssemblyLocation { get { return Assembly.GetExecutingAssembly().Location; } }
-        protected string InstallerNamePattern { get { return "Installer_{0}"; } }
 
         protected virtual bool CanInstall() { return true; }
         protected virtual bool CanUnInstall() { return true; }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Configuration.Install;
 using System.ComponentModel;
 using System.IO;
-using System.Reflection;
 
 namespace DevExpress.Package.Installer
 {
@@ -25,14 +24,14 @@ namespace DevExpress.Package.Installer
                 productKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryProductKey, true);
                 if (productKey == null)
                     return false;
-                var currentInstallerName = GetInstallerKeyNameByPath(Assembly.GetExecutingAssembly().Location);
+                var currentInstallerName = GetInstallerKeyNameByPath(InstallerAssemblyLocation);
                 foreach (var keyName in productKey.GetValueNames())
                 {
                     if (keyName.Equals(currentInstallerName))
                         continue;
                     // The format call yields "Installer_", so this keeps only installer
                     // registration values.
-                    if (!keyName.Contains(string.Format("Installer_{0}", string.Empty)))
+                    if (!keyName.Contains(string.Format(InstallerNamePattern, string.Empty)))
                         continue;
                     var installerPath = productKey.GetValue(keyName) as string;
                     if (!string.IsNullOrEmpty(installerPath) && File.Exists(installerPath))

@@ -18,6 +18,8 @@ namespace DevExpress.Package.Installer {
         protected abstract void UninstallFeature(VSConfiguration configuration, IDictionary stateSaver);
         protected abstract void RollbackFeature(VSConfiguration configuration, IDictionary stateSaver);
         List<VSConfiguration> configurations = new List<VSConfiguration>();
+        protected string InstallerAssemblyLocation { get { return Assembly.GetExecutingAssembly().Location; } }
+        protected string InstallerNamePattern { get { return "Installer_{0}"; } }
 
         /// <summary>
         /// Frame 2 skips GetProcName and LogEntry or LogExit, which names the method being traced.
@@ -128,7 +130,7 @@ namespace DevExpress.Package.Installer {
                 var productKey = Registry.LocalMachine.OpenSubKey(RegistryProductKey, true);
                 if(productKey == null)
                     return;
-                var installerName = GetInstallerKeyNameByPath(Assembly.GetExecutingAssembly().Location);
+                var installerName = GetInstallerKeyNameByPath(InstallerAssemblyLocation);
                 if(!string.IsNullOrEmpty(installerName))
                     productKey.DeleteValue(installerName);
                 productKey.Close();
@@ -154,7 +156,7 @@ namespace DevExpress.Package.Installer {
                 if(mainKey == null)
                     return;
                 if(!IsInstallerAlreadyRegistered(installerAssemblyLocation)) {
-                    string valueName = string.Format("Installer_{0}", Guid.NewGuid());
+                    string valueName = string.Format(InstallerNamePattern, Guid.NewGuid());
                     mainKey.SetValue(valueName, installerAssemblyLocation);
                 }
             }
@@ -237,7 +239,7 @@ namespace DevExpress.Package.Installer {
                     InstallFeature(cfg, stateSaver);
                     AfterInstallFeature(cfg);
                 }
-                RegisterInstaller(Assembly.GetExecutingAssembly().Location);
+                RegisterInstaller(InstallerAssemblyLocation);
             }
             catch(Exception e) {
                 LogException(e);
