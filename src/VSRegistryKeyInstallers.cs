@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
 using System.ComponentModel;
 using System.Collections;
-using System.Xml.Serialization;
-using System.Windows.Forms;
-using System.Resources;
 
 namespace DevExpress.Package.Installer {
     [RunInstaller(true)]
