@@ -317,41 +317,6 @@ namespace DevExpress.Package.Installer {
             }
         }
         /// <summary>
-        /// Looks for other installer entries under the product key, ignoring this installer's own.
-        /// An entry whose file no longer exists is deleted on the way, so stale registrations do
-        /// not block removal. A failed scan counts as another installer, so the shared files stay.
-        /// </summary>
-        protected bool IsAnotherInstallersRegistered() {
-            LogEntry();
-            LogMessage(this.GetType().Name);
-            RegistryKey installedProductKey = null;
-            try {
-                installedProductKey = Registry.LocalMachine.OpenSubKey(RegistryProductKey, true);
-                if(installedProductKey == null)
-                    return false;
-                string valueName = GetInstallerKeyNameByPath(InstallerAssemblyLocation);
-                string[] valueNames = installedProductKey.GetValueNames();
-                foreach(string name in valueNames)
-                    if(!name.Equals(valueName) &&
-                       name.Contains(string.Format(InstallerNamePattern, string.Empty))) {
-                        string installerPath = installedProductKey.GetValue(name) as string;
-                        if(!string.IsNullOrEmpty(installerPath) && File.Exists(installerPath))
-                            return true;
-                        // Reached only for an entry with an empty path or a missing file. Removing
-                        // it lets a later uninstall proceed.
-                        installedProductKey.DeleteValue(name);
-                    }
-                return false;
-            } catch(Exception e) {
-                LogException(e);
-                return true;
-            } finally {
-                if(installedProductKey != null)
-                    installedProductKey.Close();
-                LogExit();
-            }
-        }
-        /// <summary>
         /// Copies each listed assembly found next to the executing installer into
         /// DestinationFolderPath. Files that are not found are skipped without error.
         /// </summary>
@@ -520,21 +485,6 @@ namespace DevExpress.Package.Installer {
             try {
                 // Rollback reuses the full uninstall path, including the shared-file check.
                 Uninstall(cfg, stateSaver);
-            } catch(Exception e) {
-                LogException(e);
-            } finally {
-                LogExit();
-            }
-        }
-        private void DeleteInformationFromRegistry() {
-            LogEntry();
-            LogMessage(this.GetType().Name);
-            try {
-                RegistryKey installedProductKey = Registry.LocalMachine.OpenSubKey(RegistryProductKey);
-                if(installedProductKey != null) {
-                    installedProductKey.Close();
-                    Registry.LocalMachine.DeleteSubKeyTree(RegistryProductKey);
-                }
             } catch(Exception e) {
                 LogException(e);
             } finally {

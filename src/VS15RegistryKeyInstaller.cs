@@ -11,51 +11,6 @@ namespace DevExpress.Package.Installer
         protected abstract string Package { get; }
 
         /// <summary>
-        /// Returns true when another registered installer file still exists, or when the scan fails.
-        /// Entries whose file is gone are deleted from the registry while scanning.
-        /// </summary>
-        private bool IsAnotherInstallersRegistered()
-        {
-            LogEntry();
-            LogMessage(GetType().Name);
-            Microsoft.Win32.RegistryKey productKey = null;
-            try
-            {
-                productKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryProductKey, true);
-                if (productKey == null)
-                    return false;
-                var currentInstallerName = GetInstallerKeyNameByPath(InstallerAssemblyLocation);
-                foreach (var keyName in productKey.GetValueNames())
-                {
-                    if (keyName.Equals(currentInstallerName))
-                        continue;
-                    // The format call yields "Installer_", so this keeps only installer
-                    // registration values.
-                    if (!keyName.Contains(string.Format(InstallerNamePattern, string.Empty)))
-                        continue;
-                    var installerPath = productKey.GetValue(keyName) as string;
-                    if (!string.IsNullOrEmpty(installerPath) && File.Exists(installerPath))
-                    {
-                        return true;
-                    }
-                    productKey.DeleteValue(keyName);
-                }
-                return false;
-            }
-            catch (Exception e)
-            {
-                LogException(e);
-                return true;
-            }
-            finally
-            {
-                if (productKey != null)
-                    productKey.Close();
-                LogExit();
-            }
-        }
-
-        /// <summary>
         /// A shared install directory stays in place while another installer still depends on it;
         /// any error results in keeping the files.
         /// </summary>

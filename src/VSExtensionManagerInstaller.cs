@@ -169,28 +169,6 @@ namespace DevExpress.Package.Installer {
         }
 
         /// <summary>
-        /// Removes the whole product key, including any installer registrations stored as values
-        /// under it.
-        /// </summary>
-        void DeleteInformationFromRegistry() {
-            LogEntry();
-            LogMessage(GetType().Name);
-            try {
-                var key = Registry.LocalMachine.OpenSubKey(RegistryProductKey);
-                if(key != null) {
-                    key.Close();
-                    Registry.LocalMachine.DeleteSubKeyTree(RegistryProductKey);
-                }
-            }
-            catch(Exception e) {
-                LogException(e);
-            }
-            finally {
-                LogExit();
-            }
-        }
-
-        /// <summary>
         /// Clears attributes first because read-only files would make deletion fail.
         /// </summary>
         protected void DeleteInstallationDirectory(string destinationFolderPath) {

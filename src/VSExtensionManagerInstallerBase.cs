@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Configuration.Install;
 using System.Reflection;
 using Microsoft.Win32;
@@ -166,6 +167,64 @@ namespace DevExpress.Package.Installer {
             finally {
                 if(mainKey != null)
                     mainKey.Close();
+                LogExit();
+            }
+        }
+        /// <summary>
+        /// Looks for other installer entries under the product key, ignoring this installer's own.
+        /// An entry whose file no longer exists is deleted on the way, so stale registrations do
+        /// not block removal. A failed scan counts as another installer, so the shared files stay.
+        /// </summary>
+        protected bool IsAnotherInstallersRegistered() {
+            LogEntry();
+            LogMessage(this.GetType().Name);
+            RegistryKey installedProductKey = null;
+            try {
+                installedProductKey = Registry.LocalMachine.OpenSubKey(RegistryProductKey, true);
+                if(installedProductKey == null)
+                    return false;
+                string valueName = GetInstallerKeyNameByPath(InstallerAssemblyLocation);
+                string[] valueNames = installedProductKey.GetValueNames();
+                foreach(string name in valueNames)
+                    if(!name.Equals(valueName) &&
+                       name.Contains(string.Format(InstallerNamePattern, string.Empty))) {
+                        string installerPath = installedProductKey.GetValue(name) as string;
+                        if(!string.IsNullOrEmpty(installerPath) && File.Exists(installerPath))
+                            return true;
+                        // Reached only for an entry with an empty path or a missing file. Removing
+                        // it lets a later uninstall proceed.
+                        installedProductKey.DeleteValue(name);
+                    }
+                return false;
+            }
+            catch(Exception e) {
+                LogException(e);
+                return true;
+            }
+            finally {
+                if(installedProductKey != null)
+                    installedProductKey.Close();
+                LogExit();
+            }
+        }
+        /// <summary>
+        /// Removes the whole product key, including any installer registrations stored as values
+        /// under it.
+        /// </summary>
+        protected void DeleteInformationFromRegistry() {
+            LogEntry();
+            LogMessage(GetType().Name);
+            try {
+                var key = Registry.LocalMachine.OpenSubKey(RegistryProductKey);
+                if(key != null) {
+                    key.Close();
+                    Registry.LocalMachine.DeleteSubKeyTree(RegistryProductKey);
+                }
+            }
+            catch(Exception e) {
+                LogException(e);
+            }
+            finally {
                 LogExit();
             }
         }
