@@ -354,7 +354,7 @@ namespace DevExpress.Package.Installer {
             }
             // The source assemblies are expected in the same folder as the installer assembly
             // itself.
-            string assemblyDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string assemblyDir = Path.GetDirectoryName(InstallerAssemblyLocation);
             LogMessage("Install dir: {0}", assemblyDir);
             assemblyDir = Path.Combine(assemblyDir, assemblyFileName);
             if(File.Exists(assemblyDir)) {

@@ -100,7 +100,7 @@ namespace DevExpress.Package.Installer {
         /// assembly.
         /// </summary>
         protected string GetPackageAssemblyInstallFilePath(string assemblyFileName) {
-            string installLocation = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            string installLocation = Path.GetDirectoryName(InstallerAssemblyLocation);
             LogMessage("Install dir: {0}", installLocation);
             installLocation = Path.Combine(installLocation, assemblyFileName);
             if(File.Exists(installLocation)) {
